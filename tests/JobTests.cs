@@ -158,7 +158,7 @@ namespace midano.Tests
             Store("b.jpg");
             Host.Start();
             Assert.Equal(new[] { false, true }, App.ViewModel.CouponItems.Select(i => i.IsDownloaded));
-            Assert.Equal(1, Regex.Matches(Host.Screen(), "已下载").Count);
+            Assert.Single(Regex.Matches(Host.Screen(), "已下载"));
         }
 
         [Fact]

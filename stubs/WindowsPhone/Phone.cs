@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Navigation;
-using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Phone.Shell;
 
