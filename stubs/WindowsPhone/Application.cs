@@ -57,7 +57,7 @@ namespace System.Windows
     {
     }
 
-    public enum MessageBoxButton { OK, OKCancel }
+    public enum MessageBoxButton { OK }
 
     /// <summary>
     /// Prints caption and text on the host's screen; the user answers OK.
