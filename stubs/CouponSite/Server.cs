@@ -40,8 +40,9 @@ namespace CouponSite
                 }
                 string path = new Uri(new Uri("http://site/"), target).AbsolutePath;
                 string file = Path.Combine(folder, Uri.UnescapeDataString(path).TrimStart('/'));
-                byte[] body = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
-                string head = File.Exists(file) ? "200 OK" : "404 Not Found";
+                bool found = File.Exists(file);
+                byte[] body = found ? File.ReadAllBytes(file) : new byte[0];
+                string head = found ? "200 OK" : "404 Not Found";
                 await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 " + head + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
                 await stream.WriteAsync(body);
             }

@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -54,13 +55,14 @@ namespace Microsoft.Phone.Controls
         private void Open(string source)
         {
             string[] parts = source.Split(new[] { '?' }, 2);
-            XElement xaml = XamlLoader.Read(Application.Current.GetType().Assembly, parts[0].TrimStart('/'));
+            Assembly app = Application.Current.GetType().Assembly;
+            XElement xaml = XamlLoader.Read(app, parts[0].TrimStart('/'));
             if (xaml == null)
             {
                 NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                 return;
             }
-            Type type = Application.Current.GetType().Assembly.GetType((string)xaml.Attribute(XamlLoader.X + "Class"));
+            Type type = app.GetType((string)xaml.Attribute(XamlLoader.X + "Class"));
             PhoneApplicationPage page = (PhoneApplicationPage)Activator.CreateInstance(type);
             foreach (string pair in parts.Length > 1 ? parts[1].Split('&') : new string[0])
             {

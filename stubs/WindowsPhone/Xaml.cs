@@ -108,17 +108,22 @@ namespace System.Windows
             else if (property.GetValue(target) is IDictionary dictionary)
                 foreach (XElement item in element.Elements())
                     dictionary.Add((string)item.Attribute(X + "Key"), Create(item));
-            else if (property.GetValue(target) is IList list)
-                foreach (XElement item in element.Elements())
-                    list.Add(Create(item));
             else
-                property.SetValue(target, Create(first));
+                foreach (XElement item in element.Elements())
+                    Add(target, property, Create(item));
         }
 
         private static void AddContent(object target, object content)
         {
             ContentPropertyAttribute attribute = target.GetType().GetCustomAttribute<ContentPropertyAttribute>(true);
-            PropertyInfo property = target.GetType().GetProperty(attribute.Name);
+            Add(target, target.GetType().GetProperty(attribute.Name), content);
+        }
+
+        /// <summary>
+        /// Adds the content to a collection property, else sets the property to it.
+        /// </summary>
+        private static void Add(object target, PropertyInfo property, object content)
+        {
             if (property.GetValue(target) is IList list)
                 list.Add(content);
             else
