@@ -272,7 +272,7 @@ namespace midano
         public void LoadMyCoupon()
         {
 
-            IsolatedStorageFile isolatedStore =
+            using IsolatedStorageFile isolatedStore =
             IsolatedStorageFile.GetUserStoreForApplication();
 
             string[] v = isolatedStore.GetFileNames();
@@ -306,11 +306,11 @@ namespace midano
             else
             {
 
-                StreamReader sRead = new StreamReader(e.Result);
+                using StreamReader sRead = new StreamReader(e.Result);
                 string webpageText = sRead.ReadToEnd();
-                // Greedy and line-bound: '.' skips newlines, so a match runs from the first '/' to
-                // the last "jpg" on a line, e.g. src="/img/a.jpg" gives "/img/a.jpg".
-                var ss = Regex.Matches(webpageText, @"/.+jpg");
+                // A match runs from a '/' to "jpg" without crossing a quote or tag bracket, e.g.
+                // src="/img/a.jpg" gives "/img/a.jpg", also with other slashes or images on the line.
+                var ss = Regex.Matches(webpageText, @"/[^""'<>]+jpg");
                 this.CouponItems.Clear();
                 foreach (Match m in ss)
                 {
@@ -319,10 +319,9 @@ namespace midano
 
                     if (this.MyCouponItems.Count > 0)
                     {
-                        // A stored name matches when the page path ends with it, e.g. "/img/a.jpg"
-                        // ends with "a.jpg". If several stored names match, e.g. "a.jpg" and
-                        // "ba.jpg", SingleOrDefault throws.
-                        var index = this.MyCouponItems.SingleOrDefault(t => strFile.EndsWith(t.ImageUrl));
+                        // A stored name matches the page path's last segment, e.g. "/img/a.jpg" has
+                        // "a.jpg" but not "ba.jpg"; stored names are unique, so at most one matches.
+                        var index = this.MyCouponItems.SingleOrDefault(t => strFile.EndsWith("/" + t.ImageUrl));
                         blnHasFile = (index == null ? false : true);
                     }
 

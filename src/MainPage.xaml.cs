@@ -129,7 +129,7 @@ namespace midano
             if (e.Error == null)
             {
                 // open for write
-                IsolatedStorageFile isolatedStore =
+                using IsolatedStorageFile isolatedStore =
                     IsolatedStorageFile.GetUserStoreForApplication();
 
                 if (IncreaseIsolatedStorageSpace(e.Result.Length))
@@ -172,6 +172,7 @@ namespace midano
                     chb.IsChecked = false;
                     tbmsg.Text = "空间不足";
                 }
+                e.Result.Close();
             }
             else
             {
@@ -198,7 +199,7 @@ namespace midano
             // Calculate available size before quota increase request
             bool bsucceed = true;
 
-            IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
             long availableSize = iso.AvailableFreeSpace;
 
             if (quotaSizeDemand > availableSize)
@@ -237,11 +238,11 @@ namespace midano
                 //修改对应的图片状态
                 if (App.ViewModel.CouponItems.Count > 0)
                 {
-                    // SingleOrDefault throws if more than one coupon URL ends with this file name.
-                    var index = App.ViewModel.CouponItems.SingleOrDefault(t => t.ImageUrl.EndsWith(strFile));
-                    if (index != null)
+                    // Every coupon URL whose last segment is this file name, e.g. ".../a.jpg" but not ".../ba.jpg".
+                    var index = App.ViewModel.CouponItems.Where(t => t.ImageUrl.EndsWith("/" + strFile)).ToList();
+                    if (index.Count > 0)
                     {
-                        index.IsDownloaded = false;
+                        index.ForEach(t => t.IsDownloaded = false);
                         // IsDownloaded raises no change notification, so the list is rebound to
                         // refresh the derived Visibility and ImgText.
                         lbMain.ItemsSource = null;

@@ -156,6 +156,7 @@ namespace midano.Tests
         public void StoredCouponIsListedAsDownloaded()
         {
             Store("b.jpg");
+            CouponPage("ab.jpg", "b.jpg");
             Host.Start();
             Assert.Equal(new[] { false, true }, App.ViewModel.CouponItems.Select(i => i.IsDownloaded));
             Assert.Single(Regex.Matches(Host.Screen(), "已下载"));
@@ -179,10 +180,11 @@ namespace midano.Tests
         public void DeleteRemovesTheStoredCoupon()
         {
             Store("a.jpg");
+            CouponPage("a.jpg", "ba.jpg", "a.jpg");
             Host.Start();
             Host.Tap(Shown<MenuItem>(m => m.Header.Equals("删除")));
             Assert.False(store.FileExists("a.jpg"));
-            Assert.Equal(2, Regex.Matches(Host.Screen(), "下载到手机").Count);
+            Assert.Equal(3, Regex.Matches(Host.Screen(), "下载到手机").Count);
             Assert.Empty(App.ViewModel.MyCouponItems);
         }
 
