@@ -275,12 +275,12 @@ namespace midano
             using IsolatedStorageFile isolatedStore =
             IsolatedStorageFile.GetUserStoreForApplication();
 
-            string[] v = isolatedStore.GetFileNames();
+            string[] fileNames = isolatedStore.GetFileNames();
 
             this.MyCouponItems.Clear();
-            for (int i = 0; i < v.Length; i++)
+            for (int i = 0; i < fileNames.Length; i++)
             {
-                this.MyCouponItems.Add(new ItemViewModel() { ImageUrl = v[i], IsDownloaded = true });
+                this.MyCouponItems.Add(new ItemViewModel() { ImageUrl = fileNames[i], IsDownloaded = true });
             }
 
         }
@@ -310,9 +310,9 @@ namespace midano
                 string webpageText = sRead.ReadToEnd();
                 // A match runs from a '/' to "jpg" without crossing a quote or tag bracket, e.g.
                 // src="/img/a.jpg" gives "/img/a.jpg", also with other slashes or images on the line.
-                var ss = Regex.Matches(webpageText, @"/[^""'<>]+jpg");
+                var matches = Regex.Matches(webpageText, @"/[^""'<>]+jpg");
                 this.CouponItems.Clear();
-                foreach (Match m in ss)
+                foreach (Match m in matches)
                 {
                     bool blnHasFile = false;
                     var strFile = Common.AppFunction.Trim(m.Value);
@@ -321,8 +321,8 @@ namespace midano
                     {
                         // A stored name matches the page path's last segment, e.g. "/img/a.jpg" has
                         // "a.jpg" but not "ba.jpg"; stored names are unique, so at most one matches.
-                        var index = this.MyCouponItems.SingleOrDefault(t => strFile.EndsWith("/" + t.ImageUrl));
-                        blnHasFile = (index == null ? false : true);
+                        var storedItem = this.MyCouponItems.SingleOrDefault(t => strFile.EndsWith("/" + t.ImageUrl));
+                        blnHasFile = storedItem != null;
                     }
 
                     this.CouponItems.Add(new ItemViewModel() { ImageUrl = Common.AppConst.Const_MdlHomePage + strFile, IsDownloaded = blnHasFile });
