@@ -224,25 +224,25 @@ namespace midano
 
         private void miDel_Click(object sender, RoutedEventArgs e)
         {
-            Microsoft.Phone.Controls.MenuItem imageDownload = (Microsoft.Phone.Controls.MenuItem)sender;
+            Microsoft.Phone.Controls.MenuItem menuItem = (Microsoft.Phone.Controls.MenuItem)sender;
             //删除文件
             using (IsolatedStorageFile isolatedStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // CommandParameter holds the bare isolated-storage file name.
-                string strFile = imageDownload.CommandParameter.ToString();
+                string strFile = menuItem.CommandParameter.ToString();
                 if (isolatedStore.FileExists(strFile) == true)
                 {
-                    isolatedStore.DeleteFile(imageDownload.CommandParameter.ToString());
+                    isolatedStore.DeleteFile(strFile);
                 }
 
                 //修改对应的图片状态
                 if (App.ViewModel.CouponItems.Count > 0)
                 {
                     // Every coupon URL whose last segment is this file name, e.g. ".../a.jpg" but not ".../ba.jpg".
-                    var index = App.ViewModel.CouponItems.Where(t => t.ImageUrl.EndsWith("/" + strFile)).ToList();
-                    if (index.Count > 0)
+                    var matchingItems = App.ViewModel.CouponItems.Where(t => t.ImageUrl.EndsWith("/" + strFile)).ToList();
+                    if (matchingItems.Count > 0)
                     {
-                        index.ForEach(t => t.IsDownloaded = false);
+                        matchingItems.ForEach(t => t.IsDownloaded = false);
                         // IsDownloaded raises no change notification, so the list is rebound to
                         // refresh the derived Visibility and ImgText.
                         lbMain.ItemsSource = null;
@@ -254,10 +254,10 @@ namespace midano
         }
         private void miSave_Click(object sender, RoutedEventArgs e)
         {
-            Microsoft.Phone.Controls.MenuItem imageDownload = (Microsoft.Phone.Controls.MenuItem)sender;
+            Microsoft.Phone.Controls.MenuItem menuItem = (Microsoft.Phone.Controls.MenuItem)sender;
             using (IsolatedStorageFile isolatedStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string strFile = imageDownload.CommandParameter.ToString();
+                string strFile = menuItem.CommandParameter.ToString();
                 if (isolatedStore.FileExists(strFile) == true)
                 {
                     using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
