@@ -197,8 +197,6 @@ namespace midano
         protected bool IncreaseIsolatedStorageSpace(long quotaSizeDemand)
         {
             // Calculate available size before quota increase request
-            bool bsucceed = true;
-
             using IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
             long availableSize = iso.AvailableFreeSpace;
 
@@ -208,17 +206,15 @@ namespace midano
                 if (!iso.IncreaseQuotaTo(iso.Quota + quotaSizeDemand))
                 {
                     // Denied
-                    bsucceed = false;
-                    return bsucceed;
+                    return false;
                 }
                 else
                 {
-                    bsucceed = true;
-                    return bsucceed;
+                    return true;
                 }
             }
             else
-                return bsucceed;
+                return true;
 
         }
 
@@ -260,15 +256,12 @@ namespace midano
                 string strFile = menuItem.CommandParameter.ToString();
                 if (isolatedStore.FileExists(strFile) == true)
                 {
-                    using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFileStream isostream = isolatedStore.OpenFile(strFile, FileMode.Open, FileAccess.Read))
                     {
-                        using (IsolatedStorageFileStream isostream = iso.OpenFile(strFile, FileMode.Open, FileAccess.Read))
-                        {
-                            MediaLibrary mdl = new MediaLibrary();
-                            // Saves to the phone's picture library under the isolated-storage file
-                            // name.
-                            mdl.SavePicture(strFile, isostream);
-                        }
+                        MediaLibrary mdl = new MediaLibrary();
+                        // Saves to the phone's picture library under the isolated-storage file
+                        // name.
+                        mdl.SavePicture(strFile, isostream);
                     }
                     MessageBox.Show(Common.AppMsg.Const_Msg03, Common.AppConst.Const_MsgTitle_Info, MessageBoxButton.OK);
                 }
